@@ -26,8 +26,6 @@ public class Mod : IMod
 
 public class ConnectOptionsFix(ILogger logger) : IScriptMod
 {
-	private ILogger log = logger;
-
 	/// <summary>Number of entries written into the options array.</summary>
 	private const int OptionCount = 8;
 
@@ -125,10 +123,10 @@ public class ConnectOptionsFix(ILogger logger) : IScriptMod
 
 		// The warning also covers scripts that contain no connectP2P call at all.
 		if (patched > 0)
-			log.Information("[JoinCrashFix] connectP2P now gets {Count} valid options ({Patched} place(s) patched) in {Path}",
+			logger.Information("[JoinCrashFix] connectP2P now gets {Count} valid options ({Patched} place(s) patched) in {Path}",
 				OptionCount, patched, path);
 		else
-			log.Warning("[JoinCrashFix] could not find Steam.connectP2P(..., []) in {Path} ({Skipped} other call(s) left alone): " +
+			logger.Warning("[JoinCrashFix] could not find Steam.connectP2P(..., []) in {Path} ({Skipped} other call(s) left alone): " +
 				"the game or another mod changed it, so the join crash fix is NOT active", path, skipped);
 
 		return modified;

@@ -53,7 +53,6 @@ public class ConnectOptionsFix(ILogger logger) : IScriptMod
 				&& tokens_list[i + 1].Type == TokenType.ParenthesisOpen)
 			{
 				// Find the call's closing paren and its last top-level comma.
-				int start = i + 1;
 				int lastComma = -1;
 				int parenClose = -1;
 				// One depth counter covers all bracket kinds. It reaches 1 at the call's own '(',
@@ -61,7 +60,7 @@ public class ConnectOptionsFix(ILogger logger) : IScriptMod
 				// arrays or calls.
 				int depth = 0;
 				bool done = false;
-				for (int j = start; j < tokens_list.Count && !done; j++)
+				for (int j = i + 1; j < tokens_list.Count && !done; j++)
 				{
 					switch (tokens_list[j].Type)
 					{
